@@ -73,7 +73,7 @@ public class SSDContent : IDisposable
 		// The order matters: '&' must be replaced first, or the ampersands of the entities added
 		// later would be escaped again.
 		result = Regex.Replace(result, " ", "&nbsp;");
-		result = Regex.Replace(result, "@", "&copy;");
+		result = Regex.Replace(result, "@", "&#64;");
 		result = Regex.Replace(result, "'", "&#39;");
 
 		return result;
@@ -205,9 +205,12 @@ public class SSDContent : IDisposable
 	{
 		int idx;
 
-		// The sequence check happens before the append. AddEditor does not check for duplicates,
-		// so the same handle can be added again under a newer sequence.
+		// The sequence check happens before the append. A handle already in the list is not
+		// added again, though its newer sequence stays recorded.
 		if (!this.UpdateRecentEditNotify(editor, timestamp, owner, notify_seq)) {
+			return;
+		}
+		if (this.IsEditor(editor, timestamp, owner)) {
 			return;
 		}
 		idx = this.GetIndexByKey(timestamp, owner);
@@ -371,8 +374,8 @@ public class SSDContent : IDisposable
 		string body_0;
 		string body_1;
 
-		string[] body_0_ary = null;
-		string[] body_1_ary = null;
+		string[] body_0_ary = new string[0];
+		string[] body_1_ary = new string[0];
 		string result;
 
 		int		pos_0;
@@ -394,7 +397,7 @@ public class SSDContent : IDisposable
 
 		body_0 = this.m_body_list[idx_0];
 		// Bodies are escaped before splitting, so the diff output is already HTML-escaped. Spaces
-		// become &nbsp; and '@' becomes &copy;.
+		// become &nbsp; and '@' becomes &#64;.
 		body_0 = this.GetHtmlSafetyString(body_0);
 		body_1 = this.m_body_list[idx_1];
 		body_1 = this.GetHtmlSafetyString(body_1);
@@ -410,7 +413,7 @@ public class SSDContent : IDisposable
 			if (nextpos_0 == -1) {
 				body_0_ary[i] = body_0.Substring(pos_0);
 			} else {
-				body_0_ary[i] = body_0.Substring(pos_0, nextpos_0 - pos_0 - 1);
+				body_0_ary[i] = body_0.Substring(pos_0, nextpos_0 - pos_0).TrimEnd('\r');
 			}
 			i++;
 			if (nextpos_0 == -1) {
@@ -427,7 +430,7 @@ public class SSDContent : IDisposable
 			if (nextpos_1 == -1) {
 				body_1_ary[i] = body_1.Substring(pos_1);
 			} else {
-				body_1_ary[i] = body_1.Substring(pos_1, nextpos_1 - pos_1 - 1);
+				body_1_ary[i] = body_1.Substring(pos_1, nextpos_1 - pos_1).TrimEnd('\r');
 			}
 			i++;
 			if (nextpos_1 == -1) {
@@ -841,7 +844,7 @@ public class SSDContent : IDisposable
 		val_ary[7] = this.EncodeHtmlText(this.GetHistoryNameByIndex(idx_1));
 
 		// Template names are resolved under the style directory passed to the constructor.
-		tmpl_full_path = this.m_style_dir + "\\" + tmpl_filename;
+		tmpl_full_path = this.m_style_dir + Path.DirectorySeparatorChar + tmpl_filename;
 		string result = this.MakeHTMLFromTemplate(key_ary, val_ary
 						, tmpl_full_path);
 
@@ -989,7 +992,7 @@ public class SSDContent : IDisposable
 		key_ary[9] = "APPROVE_STATUS";
 		val_ary[9] = this.GetApproveStatusString(idx, member_list, my_handle );
 		
-		tmpl_full_path = this.m_style_dir + "\\" + tmpl_filename;
+		tmpl_full_path = this.m_style_dir + Path.DirectorySeparatorChar + tmpl_filename;
 		string result = this.MakeHTMLFromTemplate(key_ary, val_ary
 						, tmpl_full_path);
 
@@ -1010,7 +1013,7 @@ public class SSDContent : IDisposable
 
 		// The style name is a file name without its ".css" extension, looked up under the style
 		// directory. A missing file throws FileNotFoundException.
-		st = new StreamReader(this.m_style_dir + "\\" + style_name + ".css");
+		st = new StreamReader(this.m_style_dir + Path.DirectorySeparatorChar + style_name + ".css");
 		buf = st.ReadToEnd();
 		st.Close();
 
@@ -1232,7 +1235,7 @@ public class SSDContent : IDisposable
 				tmp_j = this.m_index_order_list[j];
 
 				if (this.m_timestamp_list[tmp_i].CompareTo(this.m_timestamp_list[tmp_j]) >= 0) {
-					if (this.m_owner_list[tmp_i].CompareTo(this.m_owner_list[tmp_j]) > 0) {
+					if (this.m_timestamp_list[tmp_i].CompareTo(this.m_timestamp_list[tmp_j]) > 0 || this.m_owner_list[tmp_i].CompareTo(this.m_owner_list[tmp_j]) > 0) {
 						int tmp;
 						tmp = this.m_index_order_list[i];
 						this.m_index_order_list[i] = this.m_index_order_list[j];
