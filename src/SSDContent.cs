@@ -298,9 +298,9 @@ public class SSDContent : IDisposable
 		string[] approver;
 		int		i_;
 		String[] member = member_list.Split(new char[]{' '});
-		bool        p__ = false;
-		bool		p_p = false;
-		bool		p_m = true;
+		bool        me_flg = false;
+		bool		other_flg = false;
+		bool		all_flg = true;
 		bool		upflg = true; 
 
 		Trace.WriteLine("->GetApproveStatusString(" + idx + "@" +  member_list + "@" + my_handle + ")");
@@ -316,23 +316,23 @@ public class SSDContent : IDisposable
 			// missing member is detected.
 			if (i != approver.Length) {
 				if (approver[i] == my_handle) {
-					p__ = true;
+					me_flg = true;
 				} else {
-					p_p = true;
+					other_flg = true;
 				}
 			} else {
-				p_m = false;
+				all_flg = false;
 			}
 		}
-		if ( p_m == upflg ) {
+		if ( all_flg == upflg ) {
 			result = "all";
-		} else if ( p__ == upflg ) {
-			if ( p_p == upflg ) {
+		} else if ( me_flg == upflg ) {
+			if ( other_flg == upflg ) {
 				result = "me_other";
 			} else {
 				result = "me";
 			}
-		} else if ( p_p == upflg ) {
+		} else if ( other_flg == upflg ) {
 			result = "other";
 		}
 
@@ -870,8 +870,8 @@ public class SSDContent : IDisposable
 
 		string tmpl_full_path;
 
-		Boolean 守備範囲 = false;			// true if you are target of approval.
-		int		cnt_守備範囲 = 0;			// numbers of accepted person.
+		Boolean approved_by_me = false;			// true if you approved.
+		int		approver_cnt = 0;			// numbers of approving members.
 
 		Trace.WriteLine("->GetContentHtml(" + idx + "@" 
 											+ class_str + "@" 
@@ -954,9 +954,9 @@ public class SSDContent : IDisposable
 				// Counts approving members, me included, for APPROVERS_CNT. APPROVE_FLAG is true
 				// only if my own handle is among the approvers.
 				if ( member[i_] == my_handle ) {
-					守備範囲 = true;
+					approved_by_me = true;
 				}
-				cnt_守備範囲++;
+				approver_cnt++;
 
 			}
 		}
@@ -965,7 +965,7 @@ public class SSDContent : IDisposable
 		Array.Resize<string>(ref key_ary, 6);
 		Array.Resize<string>(ref val_ary, 6);
 		key_ary[5] = "APPROVERS_CNT";
-		val_ary[5] = cnt_守備範囲.ToString();
+		val_ary[5] = approver_cnt.ToString();
 
 		Array.Resize<string>(ref key_ary, 7);
 		Array.Resize<string>(ref val_ary, 7);
@@ -981,7 +981,7 @@ public class SSDContent : IDisposable
 		Array.Resize<string>(ref key_ary, 9);
 		Array.Resize<string>(ref val_ary, 9);
 		key_ary[8] = "APPROVE_FLAG";
-		if (守備範囲 == true) {
+		if (approved_by_me == true) {
 			val_ary[8] = "true";
 		} else {
 			val_ary[8] = "false";
