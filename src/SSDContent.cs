@@ -613,13 +613,13 @@ public class SSDContent : IDisposable
 	public Boolean IsApprover(string approver, string timestamp, string owner)
 	{
 		int i;
-		int idx2;
+		int idx;
 
 		string[] tmp;
 
-		idx2 = this.GetIndexByKey(timestamp, owner);
+		idx = this.GetIndexByKey(timestamp, owner);
 
-		tmp = this.m_approver_list[idx2].Split(new char[]{' '});
+		tmp = this.m_approver_list[idx].Split(new char[]{' '});
 		for (i = 0; i < tmp.Length; i++) {
 			if (approver == tmp[i]) {
 				return true;
@@ -653,13 +653,13 @@ public class SSDContent : IDisposable
 	public Boolean IsEditor(string editor, string timestamp, string owner)
 	{
 		int i;
-		int idx2;
+		int idx;
 
 		string[] tmp;
 
-		idx2 = GetIndexByKey(timestamp, owner);
+		idx = GetIndexByKey(timestamp, owner);
 
-		tmp = this.m_editor_list[idx2].Split(new char[]{' '});
+		tmp = this.m_editor_list[idx].Split(new char[]{' '});
 		for (i = 0; i < tmp.Length; i++) {
 			if (editor == tmp[i]) {
 				return true;
@@ -1098,7 +1098,7 @@ public class SSDContent : IDisposable
 														+ "@" + timestamp + "@" + owner
 														+ "@" + notify_seq + ")");
 
-		// get edit_notify list.
+		// get approve_notify list.
 		idx = this.GetIndexByKey(timestamp, owner);
 		// Each entry is "handle@seq". Entries are joined by spaces, so neither a handle nor a
 		// sequence may contain a space or '@'. An empty list splits to a single "" token, which
@@ -1290,7 +1290,7 @@ public class SSDContent : IDisposable
 			// Keys are inserted into a regex pattern unescaped, so they must hold no regex
 			// metacharacters. '$' in a value is doubled so that Regex.Replace does not read it as
 			// a group reference. Every occurrence of a tag is replaced.
-			result = System.Text.RegularExpressions.Regex.Replace(result, pattern, vals[i].Replace("$", "$$"));
+			result = Regex.Replace(result, pattern, vals[i].Replace("$", "$$"));
 		}
 
 		return result;
